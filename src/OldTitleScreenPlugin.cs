@@ -263,13 +263,13 @@ namespace OldTitleScreen
                     lastScene = sceneName;
                 }
 
-                int scenesCanvases = 0;
+                int sceneCanvases = 0;
                 // FindObjectsOfTypeAll also returns inactive canvases and loaded prefab assets;
                 // the scene validity check below drops those that are not part of a loaded scene.
                 foreach (Canvas cv in Resources.FindObjectsOfTypeAll<Canvas>())
                 {
                     if (!cv.gameObject.scene.IsValid()) continue;
-                    scenesCanvases++;
+                    sceneCanvases++;
                     // Transform.Find with a plain name only looks at direct children of the
                     // canvas.
                     Transform mm = cv.transform.Find("Main Menu (1)");
@@ -291,7 +291,7 @@ namespace OldTitleScreen
                     // does not flood the log.
                     if (searches <= 5 || searches % 30 == 0)
                         Logger.LogInfo("Main menu not found yet (scene '" + sceneName + "', canvases: "
-                            + scenesCanvases + ")");
+                            + sceneCanvases + ")");
                     return;
                 }
             }
@@ -363,12 +363,12 @@ namespace OldTitleScreen
                 BuildSocials(left);
 
             // ---- Blur off, info panel opaque, bright version label ----
-            Transform root2 = root.parent;
+            Transform menuCanvas = root.parent;
             // The menu's parent holds the sibling screens; all paths below are looked up from
             // there.
-            if (root2 != null)
+            if (menuCanvas != null)
             {
-                Transform blur = root2.Find("Chapter Select/Background");
+                Transform blur = menuCanvas.Find("Chapter Select/Background");
                 if (blur != null)
                     foreach (RawImage raw in blur.GetComponentsInChildren<RawImage>(true))
                     {
@@ -380,9 +380,9 @@ namespace OldTitleScreen
                         raw.raycastTarget = false;
                     }
 
-                Hide(root2, "Difficulty Select (1)/Background/V1");
-                Hide(root2, "Difficulty Select (1)/Info Background/V1");
-                Transform interactables = root2.Find("Difficulty Select (1)/Interactables");
+                Hide(menuCanvas, "Difficulty Select (1)/Background/V1");
+                Hide(menuCanvas, "Difficulty Select (1)/Info Background/V1");
+                Transform interactables = menuCanvas.Find("Difficulty Select (1)/Interactables");
                 // Every info panel is made nearly opaque; the shared info
                 // background is only darkened while one of them is open.
                 bool levelInfoOpen = false;
@@ -399,7 +399,7 @@ namespace OldTitleScreen
                             if (img != null && img.color.a < 0.97f)
                                 img.color = new Color(0f, 0f, 0f, 0.97f);
                         }
-                Transform infoBg = root2.Find("Difficulty Select (1)/Info Background");
+                Transform infoBg = menuCanvas.Find("Difficulty Select (1)/Info Background");
                 if (infoBg != null)
                 {
                     Image img = infoBg.GetComponent<Image>();
@@ -802,13 +802,13 @@ namespace OldTitleScreen
                     b.colors = cb;
 
                     // OldFillTint drives the button's fill strip.
-                    Transform to = mt.Find("OldFill");
+                    Transform fillTransform = mt.Find("OldFill");
                     // The component is added once per button, and its fill field is set to the
                     // fill image just created for it.
-                    if (to != null && b.GetComponent<OldFillTint>() == null)
+                    if (fillTransform != null && b.GetComponent<OldFillTint>() == null)
                     {
                         OldFillTint t = b.gameObject.AddComponent<OldFillTint>();
-                        t.fill = to.GetComponent<Image>();
+                        t.fill = fillTransform.GetComponent<Image>();
                     }
                 }
             }
@@ -910,9 +910,9 @@ namespace OldTitleScreen
                                     : (TextAlignmentOptions.Bottom);
                                 if (longText)
                                 {
-                                    Vector4 im = tm.margin;
-                                    im.y = 4f; // avoid vertically overflow
-                                    tm.margin = im;
+                                    Vector4 margin = tm.margin;
+                                    margin.y = 4f; // avoid vertically overflow
+                                    tm.margin = margin;
                                 }
                             }
                         }
@@ -1012,12 +1012,12 @@ namespace OldTitleScreen
 
         // Give a row's text a left margin that clears any small image to its
         // left in the same row, measured in the text's own units.
-        static readonly Vector3[] cornersA = new Vector3[4];
+        static readonly Vector3[] textCorners = new Vector3[4];
         /// <summary>
         /// Shared buffers for GetWorldCorners avoid allocating arrays on each call; they are only
         /// used from Unity's main thread.
         /// </summary>
-        static readonly Vector3[] cornersB = new Vector3[4];
+        static readonly Vector3[] otherCorners = new Vector3[4];
 
         /// <summary>
         /// Finds the sibling images that overlap the text from the left and sets the text's left
@@ -1035,13 +1035,13 @@ namespace OldTitleScreen
             // scale the method returns instead of dividing by it.
             unit = Mathf.Abs(scale.x);
             if (unit < 0.0001f) return;
-            tx.rectTransform.GetWorldCorners(cornersA);
+            tx.rectTransform.GetWorldCorners(textCorners);
             // World corners come in the order bottom-left, top-left, top-right, bottom-right, so
             // indices 0 and 2 give the left and right edges.
-            float left  = cornersA[0].x;
-            float mid   = (cornersA[0].x + cornersA[2].x) * 0.5f;
-            box.GetWorldCorners(cornersB);
-            float boxW = cornersB[2].x - cornersB[0].x;
+            float left  = textCorners[0].x;
+            float mid   = (textCorners[0].x + textCorners[2].x) * 0.5f;
+            box.GetWorldCorners(otherCorners);
+            float boxW = otherCorners[2].x - otherCorners[0].x;
 
             float need = 0f;
             for (int i = 0; i < p.childCount; i++)
@@ -1051,15 +1051,15 @@ namespace OldTitleScreen
                 Image im = c.GetComponent<Image>();
                 RectTransform r = c as RectTransform;
                 if (im == null || r == null || !c.gameObject.activeInHierarchy) continue;
-                r.GetWorldCorners(cornersB);
-                float cw = cornersB[2].x - cornersB[0].x;
-                float cx = (cornersB[0].x + cornersB[2].x) * 0.5f;
+                r.GetWorldCorners(otherCorners);
+                float cw = otherCorners[2].x - otherCorners[0].x;
+                float cx = (otherCorners[0].x + otherCorners[2].x) * 0.5f;
                 // Only active images with a positive width, no wider than 40% of the row and
                 // centred left of the text's centre are counted.
                 if (cw <= 0f || cw > boxW * 0.4f || cx >= mid) continue;
                 // The distance by which the image's right edge reaches past the text's left edge;
                 // an image ending left of the text gives a negative value and does not count.
-                float right = cornersB[2].x - left;
+                float right = otherCorners[2].x - left;
                 if (right > need) need = right;
             }
             // a few pixels once nothing stands in the way,
