@@ -246,8 +246,7 @@ namespace OldTitleScreen
             // also starts a new search.
             if (root == null)
             {
-                Scene s = SceneManager.GetActiveScene();
-                string sceneName = s.name ?? "";
+                string sceneName = SceneManager.GetActiveScene().name ?? "";
                 // A scene counts as a menu when its name contains "menu" in any letter case.
                 bool isMenu = sceneName.IndexOf("menu", StringComparison.OrdinalIgnoreCase) >= 0;
                 if (now < nextSearch) return;
@@ -576,10 +575,9 @@ namespace OldTitleScreen
         void ShopPass(float now)
         {
             // Shop scans are skipped while a menu scene is active.
-            Scene s = SceneManager.GetActiveScene();
             // Example: a scene named "MainMenu" counts as a menu, so no new shop canvases are
             // looked for while it is active; canvases found earlier are still restyled.
-            string sceneName = s.name ?? "";
+            string sceneName = SceneManager.GetActiveScene().name ?? "";
             bool isMenu = sceneName.IndexOf("menu", StringComparison.OrdinalIgnoreCase) >= 0;
             // A handful of early rescans cover scenes that build their UI late;
             // after that the scan slows down.
@@ -667,7 +665,7 @@ namespace OldTitleScreen
             if (im != null)
             {
                 Color c = im.color;
-                if (c.a > 0f) im.color = new Color(im.color.r, im.color.g, im.color.b, 0f);
+                if (c.a > 0f) im.color = new Color(c.r, c.g, c.b, 0f);
             }
         }
 
@@ -777,8 +775,7 @@ namespace OldTitleScreen
                 m.fillCenter = false;
                 m.color = Color.white;
 
-                RectTransform rt = m.rectTransform;
-                if (mt.Find("OldFill") == null) AddFill(rt, 4f, 1f); // every style puts the frame's own fill behind it
+                if (mt.Find("OldFill") == null) AddFill(m.rectTransform, 4f, 1f); // every style puts the frame's own fill behind it
 
                 Button b = m.GetComponent<Button>();
                 if (b != null)
@@ -906,8 +903,8 @@ namespace OldTitleScreen
                                 // top margin, short ones at the bottom.
                                 bool longText = (tm.text ?? "").Length > 4;
                                 tm.alignment = longText
-                                    ? (TextAlignmentOptions.Top)
-                                    : (TextAlignmentOptions.Bottom);
+                                    ? TextAlignmentOptions.Top
+                                    : TextAlignmentOptions.Bottom;
                                 if (longText)
                                 {
                                     Vector4 margin = tm.margin;
@@ -1029,11 +1026,9 @@ namespace OldTitleScreen
             RectTransform box = p as RectTransform;
             if (box == null) return;
             // world-to-local scale of the label
-            float unit;
-            Vector3 scale = tx.rectTransform.lossyScale;
             // lossyScale.x converts world widths back to the text's own units; at nearly zero
             // scale the method returns instead of dividing by it.
-            unit = Mathf.Abs(scale.x);
+            float unit = Mathf.Abs(tx.rectTransform.lossyScale.x);
             if (unit < 0.0001f) return;
             tx.rectTransform.GetWorldCorners(textCorners);
             // World corners come in the order bottom-left, top-left, top-right, bottom-right, so
